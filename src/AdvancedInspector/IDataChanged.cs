@@ -1,0 +1,8 @@
+namespace AdvancedInspector
+{
+	public interface IDataChanged
+	{
+		void DataChanged();
+		event GenericEventHandler OnDataChanged;
+	}
+}

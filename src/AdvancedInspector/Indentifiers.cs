@@ -1,0 +1,4 @@
+namespace AdvancedInspector
+{
+	public delegate void GenericEventHandler();
+}
