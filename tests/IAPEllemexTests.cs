@@ -21,6 +21,7 @@ public class IAPEllemexTests : IDisposable {
 
     public void Dispose() {
         m_World?.SetActive(false);
+        Directory.Delete(Application.persistentDataPath, true);
         Application.platform = m_Platform;
         UnityPurchasing.acceptPayment = false;
     }
