@@ -80,10 +80,11 @@ namespace UnityEngine.Purchasing {
 
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder) {
             StoreController controller = new StoreController(listener);
+            string currency = RegionInfo.CurrentRegion.ISOCurrencySymbol;
             foreach (string id in builder.m_Ids) {
                 Product product = new Product { availableToPurchase = true };
                 product.definition.id = id;
-                product.metadata.isoCurrencyCode = RegionInfo.CurrentRegion.ISOCurrencySymbol;
+                product.metadata.isoCurrencyCode = currency;
                 controller.products.m_Products[id] = product;
             }
             listener.OnInitialized(controller, controller);
