@@ -59,7 +59,7 @@ public class IAPEllemex : MonoBehaviour, IStoreListener {
     public GameObject[] m_Unlocked;
     public bool m_IOSLite = false;
 
-    public delegate void IAPEvent(Product e, string result);
+    public delegate void IAPEvent(Product product, string result);
     public event IAPEvent onPurchaseResult;
     public event IAPEvent onPurchaseFailed;
 
@@ -191,9 +191,9 @@ public class IAPEllemex : MonoBehaviour, IStoreListener {
     /// Called from Unity Purchasing when OnPurchaseFailed completes.
     /// </summary>
     /// <param name="item"> The item purchase result.</param>
-    public void OnPurchaseFailed (Product item, PurchaseFailureReason r) {
-        Debug.Log("failed purchase " + r.ToString());
-        if (onPurchaseFailed != null) onPurchaseFailed(item, r.ToString());
+    public void OnPurchaseFailed (Product item, PurchaseFailureReason reason) {
+        Debug.Log("failed purchase " + reason.ToString());
+        if (onPurchaseFailed != null) onPurchaseFailed(item, reason.ToString());
     }
 
     public void OnInitializeFailed(InitializationFailureReason error) {
@@ -235,9 +235,9 @@ public class IAPEllemex : MonoBehaviour, IStoreListener {
         }
     }
 
-    void EnableFloor(bool value, int id) {
-        if (m_Locked[id] != null) m_Locked[id].SetActive(!value);
-        if (m_Unlocked[id] != null) m_Unlocked[id].SetActive(value);
+    void EnableFloor(bool value, int index) {
+        if (m_Locked[index] != null) m_Locked[index].SetActive(!value);
+        if (m_Unlocked[index] != null) m_Unlocked[index].SetActive(value);
     }
 
     DateTime LoadTimer() {

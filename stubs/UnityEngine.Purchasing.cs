@@ -21,7 +21,7 @@ namespace UnityEngine.Purchasing {
         void OnInitialized(IStoreController controller, IExtensionProvider extensions);
         void OnInitializeFailed(InitializationFailureReason error);
         PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
-        void OnPurchaseFailed(Product item, PurchaseFailureReason r);
+        void OnPurchaseFailed(Product item, PurchaseFailureReason reason);
     }
 
     public class ProductDefinition {
