@@ -252,9 +252,7 @@ public class IAPEllemex : MonoBehaviour, IStoreListener {
         DateTime now = DateTime.Now;
         DateTime prev = LoadTimer();
 
-        TimeSpan sub = (now - prev);
-
-        return sub.TotalMinutes < 20;
+        return (now - prev).TotalMinutes < 20;
     }
 
     // Maps the product ids saved in prefs by older versions to the IAP ids.
